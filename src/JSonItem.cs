@@ -106,10 +106,13 @@ public class JSonItem {
         JSonItem it = null;
         string name = null;
 
-        // A token followed by ":" is the member name.
+        // A token followed by ":" is the member name, bare (a:) or quoted ("a":).
         if (data.Count > pos + 1 && data[pos + 1] == ":") {
             name = data[pos];
             pos += 2;
+        } else if (data.Count > pos + 3 && data[pos] == "\"" && data[pos + 2] == "\"" && data[pos + 3] == ":") {
+            name = data[pos + 1];
+            pos += 4;
         }
 
         if (data.Count > pos) {
