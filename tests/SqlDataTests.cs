@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using Common;
@@ -125,6 +126,32 @@ public class SqlDataTests
             Assert.Equal(new uint[] { 9, 8 }, list.Select(h => h.ObjectType));
             Assert.Equal("id: 4\na: 1\nc: 3", decoder.Text(list[1]));
             Assert.Equal("both", decoder.Title);
+        }
+    }
+
+    class Loaded : IdObject<Loaded>
+    {
+        public long Count;
+        public override bool InitMembers(IDbConnection conn, IDbTransaction tran)
+        {
+            Count = (long)"select count(*) from dictionary".QueryCommand(conn).ExecuteScalar();
+            return true;
+        }
+        protected override string DBTable() { return "missing"; }
+    }
+
+    [Fact]
+    public void LoadedItemsMayQueryAndFailedInsertsSayWhy()
+    {
+        using (var conn = Helpers.Open())
+        {
+            Loaded.List_t list = new Loaded.List_t();
+            Assert.True(Loaded.LoadList("select id, name from dictionary order by id".QueryCommand(conn), list));
+            Assert.Equal(new uint[] { 1, 2, 3 }, list.Select(l => l.Id));
+            Assert.All(list, l => Assert.Equal(3L, l.Count));
+            string err = "";
+            Assert.False(list[0].DBCreate(conn, null, ref err));
+            Assert.Contains("missing", err);
         }
     }
 
