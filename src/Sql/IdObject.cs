@@ -49,8 +49,7 @@ namespace Sql
                 {
                     IDbDataParameter p = cmd.CreateParameter();
                     p.ParameterName = "@p" + values.Count;
-                    object value = field.Value is DTime ? (field.Value as DTime).Value : field.Value;
-                    p.Value = value ?? DBNull.Value;
+                    p.Value = Value(field.Value) ?? DBNull.Value;
                     cmd.Parameters.Add(p);
                     names.Add("`" + field.Key + "`");
                     values.Add(p.ParameterName);
@@ -65,6 +64,14 @@ namespace Sql
                 return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// A field's value as it is written: a DTime as its DateTime.
+        /// </summary>
+        static object Value(object field)
+        {
+            return field is DTime ? (field as DTime).Value : field;
         }
 
         public virtual uint GetHistoryType()
@@ -90,7 +97,7 @@ namespace Sql
         {
             List<string> pairs = new List<string>();
             foreach (KeyValuePair<string, object> field in this)
-                pairs.Add(field.Key + "<=>" + field.Value);
+                pairs.Add(field.Key + "<=>" + Value(field.Value));
             return string.Join("<;>", pairs);
         }
     }
