@@ -147,9 +147,10 @@ public class JSonItem {
                     pos += 2;
                 }
             } else {
-                // Numbers, true, false and null are kept as String items holding the raw token.
+                // Numbers, true, false and null are kept as String items holding the raw token,
+                // without the white space before the next delimiter.
                 it = new JSonItem(Types.String);
-                it.Value = data[pos];
+                it.Value = data[pos].TrimEnd();
                 ++pos;
             }
         }

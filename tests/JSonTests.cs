@@ -19,5 +19,9 @@ public class JSonTests
         Assert.Equal("true", root.Get("inner.ok").Value);
         Assert.Null(root.Get("list.2.name"));
         Assert.Equal("b", parse("{a:\"b\"}").Get("a").Value);
+        JSonItem indented = parse("{\n  \"s\": \"x \",\n  \"ok\": true\n}");
+        Assert.Equal("true", indented.Get("ok").Value);
+        Assert.Equal("x ", indented.Get("s").Value);
+        Assert.Equal("2", parse("[ 1, 2 ]").Get("1").Value);
     }
 }

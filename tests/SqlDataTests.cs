@@ -95,7 +95,7 @@ public class SqlDataTests
             CMN.User.Current = CMN.User.Users[0];
             string err = "";
             Note note = new Note();
-            note.set("text", new string('x', 300) + "end" + new string('y', 200));
+            note.set("text", new string('x', 238) + "end" + new string('y', 262));
             Assert.True(HistoryRecord.UpdateItem(note, conn, null, ref err), err);
             Assert.Equal(3L, "select count(*) from history where obj_type=7".QueryCommand(conn).ExecuteScalar());
             Assert.True(HistoryRecord.RemoveItem(note, conn, null, ref err), err);
@@ -107,7 +107,7 @@ public class SqlDataTests
             HistoryRecord.List_t list = new HistoryRecord.List_t();
             Assert.True(HistoryRecord.Load(conn, 7, 0, null, null, "", list));
             HistoryRecord hr = Assert.Single(list);
-            Assert.Equal("text<=>" + new string('x', 300) + "end" + new string('y', 200), hr.getString("obj_value"));
+            Assert.Equal("text<=>" + new string('x', 238) + "end" + new string('y', 262), hr.getString("obj_value"));
             Assert.Equal("admin", hr.UserName);
             Assert.Equal("7", hr.ObjectTypeName);
             list.Clear();
@@ -116,6 +116,15 @@ public class SqlDataTests
             list.Clear();
             Assert.True(HistoryRecord.Load(conn, 7, 0, null, null, "nowhere", list));
             Assert.Empty(list);
+            Assert.True(HistoryRecord.UpdateItem(conn, null, ref err, 1, 1, "name<=>Ann<;>age<=>31", 0));
+            Assert.True(HistoryRecord.UpdateItem(conn, null, ref err, 2, 1, "name<=>Bob<;>age<=>40", 0));
+            Assert.True(HistoryRecord.Load(conn, 1, 0, null, null, "userrecord", list));
+            Assert.Empty(list);
+            Assert.True(HistoryRecord.Load(conn, 1, 0, null, null, "Bob", list));
+            Assert.Equal(2u, Assert.Single(list).ObjectId);
+            list.Clear();
+            Assert.True(HistoryRecord.Load(conn, 1, 0, null, null, "", list));
+            Assert.Equal(2, list.Count);
 
             Assert.True(HistoryRecord.UpdateItem(conn, null, ref err, 4, 9, "b<=>2", 0));
             System.Threading.Thread.Sleep(300);

@@ -190,7 +190,7 @@ namespace Common
                 {
                     // An empty filter keeps everything. The filter runs after merging, so a match
                     // split across chunks is still found.
-                    if (valueFilter.Length == 0 || hr.GetHistoryValue().Contains(valueFilter))
+                    if (valueFilter.Length == 0 || hr.getString("obj_value").Contains(valueFilter))
                     {
                         result.Add(hr);
                     }
