@@ -48,7 +48,7 @@ public class DateFieldTable
     public class GetItemsArgs : EventArgs
     {
         public string Member = "";
-        public List<Object> Items = null;
+        public List<Object> Items = new List<Object>();
     }
     public class GetValueArgs : EventArgs
     {
@@ -98,6 +98,8 @@ public class DateFieldTable
     public Dictionary<string, Control> MemberIndex { get { return memberIndex_; } }
     public event UpdatedEventType Updated;
     private bool ro = false;
+    // Set while FillMembers loads values, so the change handlers do not report them as edits.
+    private bool filling_ = false;
     public bool ReadOnly { get { return ro; } set { ro = value; } }
 
     public event SetDateEvent SetDateMember;
@@ -324,13 +326,14 @@ public class DateFieldTable
     }
     public bool FillMembers(string startWith)
     {
+        filling_ = true;
         foreach (Control c in controls_)
         {
             CellLayoutFormat format = c.Tag as CellLayoutFormat;
             if (format != null)
             {
-                // A failure on one control (a wrong cast, a missing handler, a bad radio suffix)
-                // is dropped, and filling continues with the next control.
+                // A failure on one control (a wrong cast or a bad radio suffix) is dropped, and
+                // filling continues with the next control.
                 try
                 {
                     if (format.Member.Length > 0)
@@ -358,7 +361,7 @@ public class DateFieldTable
                             }
                             GetIdListArgs ga2 = new GetIdListArgs();
                             ga2.Member = format.Member;
-                            GetIdListMember(this, ga2);
+                            if (GetIdListMember != null) GetIdListMember(this, ga2);
                             FillCheckedListBox(ga2.Value, check);
                         }
                         else if (format.Type == "listbox")
@@ -502,8 +505,8 @@ public class DateFieldTable
                             }
                             else
                             {
-                                // Other types fall back to a reference comparison with a boxed 1.
-                                check.Checked = (ga.Value == ((object)1));
+                                // Other types, such as a long or a byte, are checked when they read as 1.
+                                check.Checked = (ga.Value.ToString() == "1");
                             }
 
                         }
@@ -515,6 +518,7 @@ public class DateFieldTable
                 }
             }
         }
+        filling_ = false;
         return true;
     }
     public bool Make(TableLayoutFormat format, TableLayoutPanel layout, IDbConnection conn)
@@ -924,6 +928,7 @@ public class DateFieldTable
     }
     private void CheckList_ItemCheck(object sender, ItemCheckEventArgs e)
     {
+        if (filling_) return;
         CheckedListBox list = sender as CheckedListBox;
         if (list != null)
         {
@@ -958,8 +963,7 @@ public class DateFieldTable
                         if (ca.Cancel == false)
                         {
                             // The trailing dot limits the refresh to dependent members such as
-                            // "member.x", not the list itself. Refilling the list here would
-                            // re-enter this handler.
+                            // "member.x", not the list itself.
                             FillMembers(ca.Member + ".");
                         }
                     }
@@ -1093,6 +1097,7 @@ public class DateFieldTable
 
     void Checkbox_Changed(object sender, EventArgs e)
     {
+        if (filling_) return;
         CheckBox check = sender as CheckBox;
         if (check != null)
         {
@@ -1152,6 +1157,7 @@ public class DateFieldTable
     }
     void Combo_SelectedIndexChanged(object sender, EventArgs e)
     {
+        if (filling_) return;
         ComboBox combo = sender as ComboBox;
         if (combo != null)
         {
@@ -1223,6 +1229,7 @@ public class DateFieldTable
             if (box != null)
             {
                 ValueChanged(box.Text, box.Tag);
+                textboxValues_[box] = box.Text;
             }
             else
             {

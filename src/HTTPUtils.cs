@@ -17,9 +17,10 @@ public class HTTPUtils
     public static string GetRequest(string url, bool encoding, int chunkSize, ref string response)
     {
         response = "";
-        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+        HttpWebResponse resp = null;
         try
         {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "GET";
             request.Accept = "*/*";
             // The headers imitate a browser.
@@ -27,7 +28,7 @@ public class HTTPUtils
             request.Headers.Add("UA-CPU", "x86");
             request.UserAgent = "Mozilla/4.0 (compatible; MSIE 7.0; Windows NT 5.1; .NET CLR 1.1.4322; .NET CLR 2.0.50727; .NET CLR 3.0.04506.30; InfoPath.1; .NET CLR 3.0.04506.648)";
             request.KeepAlive = true;
-            HttpWebResponse resp = (HttpWebResponse)request.GetResponse();
+            resp = (HttpWebResponse)request.GetResponse();
             Stream stream = resp.GetResponseStream();
             StreamReader sr = null;
             if (!encoding)
@@ -69,8 +70,10 @@ public class HTTPUtils
         }
         catch (Exception ex)
         {
-            // Any failure, including HTTP error statuses raised by GetResponse, returns the
-            // message instead of a status code.
+            // Any failure, including a malformed URL and HTTP error statuses raised by
+            // GetResponse, returns the message instead of a status code.
+            if (resp != null)
+                resp.Close();
             return ex.Message;
         }
     }

@@ -26,8 +26,8 @@ public class JSonItem {
         }
     }
     /// <summary>
-    /// Splits the text into delimiter and text tokens, then builds the tree. Split recurses once
-    /// per token.
+    /// Splits the text into delimiter and text tokens, then builds the tree. Split walks the text
+    /// once, token by token.
     /// </summary>
     public static JSonItem Parse(string txt) {
         List<string> data = new List<string>();
@@ -39,17 +39,15 @@ public class JSonItem {
     }
 
     /// <summary>
-    /// Produces the same tokens as Parse, but with a loop instead of recursion.
+    /// Produces the same tokens as Parse, with a loop of its own.
     /// </summary>
     public static JSonItem Parse1(string txt) {
         List<string> data = new List<string>();
         bool quote = false;
         int pos = 0;
+        int start = 0;
+        txt = txt.Trim();
         while (pos < txt.Length) {
-            txt = txt.Trim();
-            if (txt.Length == 0) {
-                break;
-            }
             int n = txt.IndexOfAny(Chars, pos);
             if (n >= pos) {
                 // A delimiter after a backslash, or any delimiter other than a quote inside a
@@ -58,18 +56,18 @@ public class JSonItem {
                       (txt[n] != '"' && quote))
                     pos = n + 1;
                 else {
-                    // The text is trimmed before each token, so leading spaces inside a quoted
-                    // string are lost.
-                    if (n > 0)
-                        data.Add(txt.Substring(0, n));
+                    // White space after each delimiter is skipped, so leading spaces inside a
+                    // quoted string are lost.
+                    if (n > start)
+                        data.Add(txt.Substring(start, n - start));
                     data.Add(txt.Substring(n, 1));
                     if (txt[n] == '"')
                         quote = !quote;
-                    txt = txt.Substring(n + 1);
-                    pos = 0;
+                    for (start = n + 1; start < txt.Length && char.IsWhiteSpace(txt[start]); ++start) ;
+                    pos = start;
                 }
             } else {
-                data.Add(txt);
+                data.Add(txt.Substring(start));
                 pos = txt.Length;
             }
         }
@@ -80,25 +78,27 @@ public class JSonItem {
 
     public static void Split(string txt, int index, List<string> res, ref bool quote) {
         txt = txt.Trim();
-        if (txt.Length == 0)
-            return;
-
-        int n = txt.IndexOfAny(Chars, index);
-        if (n >= index) {
-            if ((n > index && txt[n - 1] == '\\') ||
-                  (txt[n] != '"' && quote))
-                Split(txt, n + 1, res, ref quote);
-            else {
-                if (n > 0)
-                    res.Add(txt.Substring(0, n));
-                res.Add(txt.Substring(n, 1));
-                if (txt[n] == '"')
-                    quote = !quote;
-                Split(txt.Substring(n + 1), 0, res, ref quote);
+        // The text still to split begins at start, so the rest is never copied.
+        int start = 0;
+        while (start < txt.Length) {
+            int n = txt.IndexOfAny(Chars, index);
+            if (n >= index) {
+                if ((n > index && txt[n - 1] == '\\') ||
+                      (txt[n] != '"' && quote))
+                    index = n + 1;
+                else {
+                    if (n > start)
+                        res.Add(txt.Substring(start, n - start));
+                    res.Add(txt.Substring(n, 1));
+                    if (txt[n] == '"')
+                        quote = !quote;
+                    for (start = n + 1; start < txt.Length && char.IsWhiteSpace(txt[start]); ++start) ;
+                    index = start;
+                }
+            } else {
+                res.Add(txt.Substring(start));
+                start = txt.Length;
             }
-        } else {
-            res.Add(txt);
-            index = txt.Length;
         }
     }
 

@@ -116,6 +116,11 @@ public class BasicsTests
             Logger.Flags[3] = true;
             Logger.Trace("flag on", 3);
             Logger.Trace("flag off", 4);
+            // A failed append must not keep other threads from logging.
+            Assert.Throws<UnauthorizedAccessException>(() => Logger.FileLog("to a folder", Path.GetTempPath()));
+            Thread other = new Thread(() => Logger.FileLog("other thread", path)) { IsBackground = true };
+            other.Start();
+            Assert.True(other.Join(5000));
         }
         finally
         {
@@ -126,7 +131,7 @@ public class BasicsTests
         }
         Assert.Equal(new[] { "shown", "flag on" }, seen);
         string[] lines = File.ReadAllLines(path);
-        Assert.Equal(2, lines.Length);
+        Assert.Equal(3, lines.Length);
         Assert.Matches(@"^\d\d/\d\d/\d{4} (0\d|1[0-2]):\d\d:\d\d [AP]M\tshown$", lines[0]);
         Assert.Equal("09:05:07 PM", DTime.ToPM_AM_Time(new TimeSpan(21, 5, 7)));
         Assert.Equal("12:00:00 AM", DTime.ToPM_AM_Time(TimeSpan.Zero));
@@ -166,5 +171,6 @@ public class BasicsTests
         string failed = null;
         Assert.NotEqual("OK", HTTPUtils.GetRequest("http://127.0.0.1:" + port + "/", ref failed));
         Assert.Equal("", failed);
+        Assert.NotEqual("OK", HTTPUtils.GetRequest("not a url", ref failed));
     }
 }

@@ -84,8 +84,8 @@ public class CmnDataTests
             Assert.Equal("h", t.get("hint").Text);
             Assert.Equal("deep", t.get("inner").Text);
 
-            reported.Clear();
-            updates = 0;
+            Assert.Empty(reported);
+            Assert.Equal(0, updates);
             t.get("name").Text = "Bob";
             Helpers.Fire(t.get("name"), "OnLeave", EventArgs.Empty);
             t.get("phone").Text = "555-9876";
@@ -106,6 +106,15 @@ public class CmnDataTests
             Assert.Equal("02/03/2027", t.get("born").Text);
             Assert.Equal("clicked", t.get("pick").Text);
             Assert.Equal(10, updates);
+
+            // A hint list with no GetItemsMember handler still lets the fields after it fill.
+            CMN.DateFieldTable bare = new CMN.DateFieldTable();
+            bare.GetValueMember += (s, e) => e.Value = rec.get(e.Member);
+            TableLayoutFormat two = new TableLayoutFormat();
+            two.Rows.Add(new RowLayoutFormat { Cells = { Cell("hinttext", "hint"), Cell("text", "name") } });
+            Assert.True(bare.Make(two, new TableLayoutPanel(), conn));
+            Assert.True(bare.FillMembers());
+            Assert.Equal("Bob", bare.get("name").Text);
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Xunit;
 
 public class JSonTests
@@ -23,5 +24,12 @@ public class JSonTests
         Assert.Equal("true", indented.Get("ok").Value);
         Assert.Equal("x ", indented.Get("s").Value);
         Assert.Equal("2", parse("[ 1, 2 ]").Get("1").Value);
+        // Many values on a thread with the 1 MB stack of a Windows main thread.
+        string many = "[" + string.Join(", ", new int[20000]) + "]";
+        JSonItem big = null;
+        Thread thread = new Thread(() => big = parse(many), 1 << 20);
+        thread.Start();
+        thread.Join();
+        Assert.Equal(20000, big.Items.Count);
     }
 }

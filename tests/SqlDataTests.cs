@@ -55,8 +55,8 @@ public class SqlDataTests
             Assert.Equal(new object[] { "n1", "n2" }, ((ListBox)t.get("notes")).Items.Cast<object>());
             Assert.Equal("deep", t.get("inner").Text);
 
-            reported.Clear();
-            updates = 0;
+            Assert.Empty(reported);
+            Assert.Equal(0, updates);
             t.get("name").Text = "Bob";
             Helpers.Fire(t.get("name"), "OnKeyUp", new KeyEventArgs(Keys.Return));
             t.get("inner").Text = "deeper";
@@ -103,6 +103,8 @@ public class SqlDataTests
             Assert.True(HistoryRecord.UpdateItem(DictItem.Special(5, "x"), conn, null, ref err));
             Assert.True(HistoryRecord.RemoveItem(DictItem.Special(5, "x"), conn, null, ref err));
             Assert.Equal(4L, "select count(*) from history".QueryCommand(conn).ExecuteScalar());
+            Assert.True(HistoryRecord.UpdateItem(new Note { Type = 6 }, conn, null, ref err), err);
+            Assert.Equal("", "select obj_value from history where obj_type=6".QueryCommand(conn).ExecuteScalar());
 
             HistoryRecord.List_t list = new HistoryRecord.List_t();
             Assert.True(HistoryRecord.Load(conn, 7, 0, null, null, "", list));

@@ -48,7 +48,7 @@ public class DateFieldTable {
 
 	public class GetItemsArgs: System.EventArgs {
 		public string		Member = "";
-		public List<object>	Items = null;
+		public List<object>	Items = new List<object>();
 	}
 	public delegate void GetItemsEvent(object sender, GetItemsArgs e);
 
@@ -75,6 +75,8 @@ public class DateFieldTable {
 		System.Windows.Forms.ComboBox,
 		object>			comboValues_ = new Dictionary<System.Windows.Forms.ComboBox, object>();
 	private bool			ro = false;
+	// Set while FillMembers loads values, so the change handlers do not report them as edits.
+	private bool			filling_ = false;
 	public event SetDateEvent SetDateMember;
 	public event GetDateEvent GetDateMember;
 	public event GetTextEvent GetTextMember;
@@ -287,6 +289,7 @@ public class DateFieldTable {
 		// keep their new values.
 		try {
 			CellLayoutFormat	cf;
+			filling_ = true;
 
 			foreach (System.Windows.Forms.Control c in controls_) {
 				cf = c.Tag as CellLayoutFormat;
@@ -310,13 +313,13 @@ public class DateFieldTable {
 							}
 							GetIdListArgs		eva = new GetIdListArgs();
 							eva.Member = cf.Member;
-							GetIdListMember(this, eva);
+							if (GetIdListMember != null) GetIdListMember(this, eva);
 							FillCheckedListBox(eva.Value, cc);
 						}
 						else if (cf.Type == "listbox") {
 							GetValueArgs	eva = new GetValueArgs();
 							eva.Member = cf.Member;
-							GetValueMember(this, eva);
+							if (GetValueMember != null) GetValueMember(this, eva);
 							System.Windows.Forms.ListBox	b = c as System.Windows.Forms.ListBox;
 							FillListBox(eva.Value, b);
 						}
@@ -329,14 +332,14 @@ public class DateFieldTable {
 						else if (cf.Type == "charbutton") {
 							GetValueArgs	eva = new GetValueArgs();
 							eva.Member = cf.Member;
-							GetValueMember(this, eva);
+							if (GetValueMember != null) GetValueMember(this, eva);
 							(c as System.Windows.Forms.Button).Text =
 								eva.Value == null ? " " : (string)eva.Value;
 						}
 						else if (cf.Type == "button") {
 							GetValueArgs	eva = new GetValueArgs();
 							eva.Member = cf.Member;
-							GetValueMember(this, eva);
+							if (GetValueMember != null) GetValueMember(this, eva);
 							System.Windows.Forms.Button		b = c as System.Windows.Forms.Button;
 							FillButtonText(eva.Value, b);
 						}
@@ -430,9 +433,9 @@ public class DateFieldTable {
 								b.Checked = (int)eva.Value == 1;
 							}
 							else {
-								// Boxed values compare by reference here, so other types fall
-								// through as unchecked.
-								b.Checked = eva.Value == (object)1;
+								// Other types, such as a long or a byte, are checked when they
+								// read as 1.
+								b.Checked = eva.Value.ToString() == "1";
 							}
 						}
 					}
@@ -440,6 +443,8 @@ public class DateFieldTable {
 			}
 			return true;
 		} catch(System.Exception) {
+		} finally {
+			filling_ = false;
 		}
 		return false;
 	}
@@ -781,6 +786,7 @@ public class DateFieldTable {
 
 	private void CheckList_ItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
 	{
+		if (filling_) return;
 		System.Windows.Forms.CheckedListBox	b
 			= sender as System.Windows.Forms.CheckedListBox;
 		if (b != null) {
@@ -920,6 +926,7 @@ public class DateFieldTable {
 	// チェックボックスの値が変更された
 	private void Checkbox_Changed(object sender, System.EventArgs e)
 	{
+		if (filling_) return;
 		System.Windows.Forms.CheckBox	b =
 			sender as System.Windows.Forms.CheckBox;
 		if (b != null) {
@@ -941,6 +948,7 @@ public class DateFieldTable {
 	// ラジオボタンの値が変更された
 	private void RadioButton_Changed(object sender, System.EventArgs e)
 	{
+		if (filling_) return;
 		System.Windows.Forms.RadioButton	b =
 			sender as System.Windows.Forms.RadioButton;
 		if (b != null) {
@@ -973,6 +981,7 @@ public class DateFieldTable {
 	// コンボボックスの値が変更された
 	private void Combo_SelectedIndexChanged(object sender, System.EventArgs e)
 	{
+		if (filling_) return;
 		System.Windows.Forms.ComboBox	b =
 			sender as System.Windows.Forms.ComboBox;
 		if (b != null) {
@@ -1018,6 +1027,7 @@ public class DateFieldTable {
 				= sender as System.Windows.Forms.TextBox;
 			if (tb != null) {
 				ValueChanged(tb.Text, tb.Tag);
+				textboxValues_[tb] = tb.Text;
 			}
 			else {
 				System.Windows.Forms.ComboBox	cb

@@ -69,8 +69,8 @@ namespace Common
             string value = objectValue;
 
             // Cuts the value into 245-character chunks. For example, 600 characters gives chunks
-            // of 245, 245 and 110.
-            for (int i = 0; i < value.Length; i += 245)
+            // of 245, 245 and 110, and an empty value gives one empty chunk.
+            for (int i = 0; i == 0 || i < value.Length; i += 245)
             {
                 if (i + 245 > value.Length)
                     data.Add(value.Substring(i));

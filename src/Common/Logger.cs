@@ -50,12 +50,17 @@ namespace Common
             if (mut_ != null)
                 mut_.WaitOne();
 
-            // Each line is the date, the 12-hour time, a tab and the message.
-            string st = string.Format("{0} {1}\t{2}\r\n", DTime.ToMMddyyyy(DateTime.Now.Date, "/"), DTime.ToPM_AM_Time(DateTime.Now.TimeOfDay), s);
-            File.AppendAllText(path, st);
-
-            if (mut_ != null)
-                mut_.ReleaseMutex();
+            try
+            {
+                // Each line is the date, the 12-hour time, a tab and the message.
+                string st = string.Format("{0} {1}\t{2}\r\n", DTime.ToMMddyyyy(DateTime.Now.Date, "/"), DTime.ToPM_AM_Time(DateTime.Now.TimeOfDay), s);
+                File.AppendAllText(path, st);
+            }
+            finally
+            {
+                if (mut_ != null)
+                    mut_.ReleaseMutex();
+            }
         }
 
         public static void Trace(string s)
