@@ -173,7 +173,7 @@ public class DateFieldTable
             }
             else if (value.GetType() == typeof(string[]))
             {
-                result = new List<string>((string[])value as string[]);
+                result = new List<string>(value as string[]);
             }
             else if (value.GetType() == typeof(string))
             {
@@ -434,7 +434,6 @@ public class DateFieldTable
                         {
                             GetValueArgs ga = new GetValueArgs();
                             ga.Member = format.Member;
-                            string value = "";
                             if (GetValueMember != null) GetValueMember(this, ga);
                             ComboBox combo = c as ComboBox;
                             // The host value is taken as a list id, with null standing for 0. The
@@ -482,9 +481,6 @@ public class DateFieldTable
                             ga.Member = format.Member;
                             if (GetValueMember != null) GetValueMember(this, ga);
                             CheckBox check = c as CheckBox;
-                            Type type = null;
-                            if (ga.Value != null) { type = ga.Value.GetType(); }
-                                                 
                             if (ga.Value == null)
                             {
                                 check.Checked = false;

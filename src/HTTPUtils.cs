@@ -60,7 +60,7 @@ public class HTTPUtils
                         readed = sr.ReadBlock(chunk, 0, chunkSize);
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
             }

@@ -1,5 +1,3 @@
-#define reset 
-
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,22 +27,18 @@ namespace Common
         /// </summary>
         public DataItem FirstActiveOnDate(DateTime date, Type itemType)
         {
-            DataItemStorage st = new DataItemStorage();
             if (itemType != null && ContainsKey(itemType))
             {
-                st = this[itemType];
-                return st.FirstActiveOnDate(date);
+                return this[itemType].FirstActiveOnDate(date);
             }
             return null;
         }
 
         public List<DataItem> ActiveOnDate(DateTime date, Type itemType)
         {
-            DataItemStorage st = new DataItemStorage();
             if (itemType != null && ContainsKey(itemType))
             {
-                st = this[itemType];
-                return st.ActiveOnDate(date);
+                return this[itemType].ActiveOnDate(date);
             }
             return null;
         }
