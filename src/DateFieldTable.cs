@@ -541,7 +541,7 @@ public class DateFieldTable
                 while (layout.RowStyles.Count < layout.RowCount)
                     layout.RowStyles.Add(new System.Windows.Forms.RowStyle(SizeType.AutoSize));
                 layout.RowStyles[r].SizeType = SizeType.AutoSize;
-                Control c2 = null;
+                Control control = null;
                 // A per-cell "readonly" style and the table-wide ReadOnly flag both lock the
                 // control.
                 bool isreadonly = cell.Style.Contains("readonly") || ReadOnly;
@@ -553,7 +553,7 @@ public class DateFieldTable
                         label.Dock = DockStyle.Fill;
                         label.AutoSize = true;
                         label.TextAlign = ContentAlignment.MiddleLeft;
-                        c2 = label;
+                        control = label;
                         if (cell.Align == "center")
                         {
                             label.TextAlign = ContentAlignment.MiddleCenter;
@@ -566,14 +566,14 @@ public class DateFieldTable
                     case "list":
                         ListBox list = new ListBox();
                         list.Dock = DockStyle.Fill;
-                        c2 = list;
+                        control = list;
                         if (isreadonly) list.BackColor = Color.AliceBlue;
                         break;
                     case "hinttext":
                         ComboBox combo = new ComboBox();
                         combo.DropDownStyle = ComboBoxStyle.DropDown;
                         combo.Dock = DockStyle.Fill;
-                        c2 = combo;
+                        control = combo;
                         if (cell.Length > 0)
                         {
                             combo.MaxLength = cell.Length;
@@ -597,7 +597,7 @@ public class DateFieldTable
                     case "text":
                         TextBox text = new TextBox();
                         text.Dock = DockStyle.Fill;
-                        c2 = text;
+                        control = text;
                         if (cell.Length > 0)
                         {
                             text.MaxLength = cell.Length;
@@ -624,7 +624,7 @@ public class DateFieldTable
                         MaskedTextBox mask = new MaskedTextBox();
                         mask.Mask = cell.Mask;
                         mask.Dock = DockStyle.Fill;
-                        c2 = mask;
+                        control = mask;
                         if (cell.Length > 0)
                         {
                             mask.MaxLength = (cell.Length);
@@ -648,7 +648,7 @@ public class DateFieldTable
                         checkbox.Dock = DockStyle.Fill;
                         checkbox.Text = cell.Text;
                         checkbox.AutoSize = true;
-                        c2 = checkbox;
+                        control = checkbox;
                         if (isreadonly)
                         {
                             checkbox.Enabled = false;
@@ -662,7 +662,7 @@ public class DateFieldTable
                         rb.Dock = DockStyle.Fill;
                         rb.Text = cell.Text;
                         rb.AutoSize = true;
-                        c2 = rb;
+                        control = rb;
                         if (isreadonly)
                         {
                             rb.Enabled = false;
@@ -675,7 +675,7 @@ public class DateFieldTable
                         CheckedListBox check = new CheckedListBox();
                         check.MultiColumn = true;
                         check.Dock = DockStyle.Fill;
-                        c2 = check;
+                        control = check;
                         if (cell.Style.Contains("onecol")) check.MultiColumn = false;
                         if (cell.Key.Length > 0) check.ValueMember = cell.Key;
                         if (cell.Mask.Length > 0) check.DisplayMember = cell.Mask;
@@ -707,7 +707,7 @@ public class DateFieldTable
                         combo = new ComboBox();
                         combo.DropDownStyle = ComboBoxStyle.DropDownList;
                         combo.Dock = DockStyle.Fill;
-                        c2 = combo;
+                        control = combo;
                         if (cell.Key.Length > 0)
                             combo.ValueMember = cell.Key;
                         if (cell.Mask.Length > 0)
@@ -743,7 +743,7 @@ public class DateFieldTable
                     case "listbox":
                         list = new ListBox();
                         list.Dock = DockStyle.Fill;
-                        c2 = list;
+                        control = list;
                         if (cell.Key.Length > 0)
                             list.ValueMember = cell.Key;
                         if (cell.Mask.Length > 0)
@@ -761,24 +761,24 @@ public class DateFieldTable
                         }
                         break;
                     case "table":
-                        GroupBox br = new GroupBox();
-                        br.Dock = DockStyle.Fill;
-                        br.AutoSize = true;
-                        br.Padding = new Padding(5,0,5,5);
+                        GroupBox group = new GroupBox();
+                        group.Dock = DockStyle.Fill;
+                        group.AutoSize = true;
+                        group.Padding = new Padding(5,0,5,5);
                         TableLayoutPanel panel = new TableLayoutPanel();
-                        br.Controls.Add(panel);
+                        group.Controls.Add(panel);
                         panel.Dock = DockStyle.Fill;
                         panel.AutoSize = true;
                         if (cell.Mask.Length > 0)
                         {
-                            br.Text = cell.Mask;
+                            group.Text = cell.Mask;
                         }
                         set(cell.Name,panel);
-                        c2 = br;
+                        control = group;
                         if (cell.Autosize.Length > 0)
                         {
-                            br.AutoSize = true;
-                            if (cell.Autosize == "shrink") br.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+                            group.AutoSize = true;
+                            if (cell.Autosize == "shrink") group.AutoSizeMode = AutoSizeMode.GrowAndShrink;
                         }
                         // A nested table is built recursively into its own panel and shares this
                         // instance's handlers and member index. A failure aborts the whole build.
@@ -791,7 +791,7 @@ public class DateFieldTable
                         Button button = new Button();
                         button.Dock = DockStyle.Fill;
                         button.Tag = cell.Member;
-                        c2 = button;
+                        control = button;
                         if (cell.Autosize.Length > 0)
                         {
                             button.AutoSize = true;
@@ -816,7 +816,7 @@ public class DateFieldTable
                         {
                             button.Text = cell.Mask;
                         }
-                        c2 = button;
+                        control = button;
                         if (cell.Autosize.Length > 0)
                         {
                             button.AutoSize = true;
@@ -837,7 +837,7 @@ public class DateFieldTable
                     case "charbutton":
                         button = new Button();
                         button.Dock = DockStyle.Fill;
-                        c2 = button;
+                        control = button;
                         if (cell.Autosize.Length > 0)
                         {
                             button.AutoSize = true;
@@ -850,24 +850,24 @@ public class DateFieldTable
                         break;
 
                 }
-                if (c2 != null)
+                if (control != null)
                 {
                     // Every handler and FillMembers read Tag back as the CellLayoutFormat, so this
                     // assignment must come after the switch. It replaces any Tag set inside a
                     // case, such as the member string on date buttons.
-                    c2.Tag = cell;
+                    control.Tag = cell;
                     // Only the last control built for a member stays in the index. Radio members
                     // keep their ":value" suffix here, so each option gets its own key.
                     if (cell.Member.Length > 0)
-                        memberIndex_[cell.Member] = c2;
-                    set(cell.Name, c2);
-                    layout.Controls.Add(c2, c, r);
-                    layout.SetColumnSpan(c2, cell.ColSpan);
-                    layout.SetRowSpan(c2, cell.RowSpan);
+                        memberIndex_[cell.Member] = control;
+                    set(cell.Name, control);
+                    layout.Controls.Add(control, c, r);
+                    layout.SetColumnSpan(control, cell.ColSpan);
+                    layout.SetRowSpan(control, cell.RowSpan);
                     if (cell.Width > 0)
                     {
-                        c2.MaximumSize = new Size(cell.Width, c2.MaximumSize.Height);
-                        c2.MinimumSize = new Size(cell.Width, c2.MinimumSize.Height);
+                        control.MaximumSize = new Size(cell.Width, control.MaximumSize.Height);
+                        control.MinimumSize = new Size(cell.Width, control.MinimumSize.Height);
 
                         // Column styles must be present up to ColumnCount before one is indexed. A
                         // fixed width pins that column in absolute units.
@@ -880,11 +880,11 @@ public class DateFieldTable
                     }
                     if (cell.Height > 0)
                     {
-                        c2.Height = (cell.Height);
+                        control.Height = (cell.Height);
                     }
                     if (cell.Style.Contains("hidden"))
                     {
-                        c2.Visible = false;
+                        control.Visible = false;
                     }
                 }
                 // The column index moves by the span, so the next cell starts after the columns
@@ -933,34 +933,34 @@ public class DateFieldTable
             {
                 if (format.Member != null)
                 {
-                    List<UInt32> Value = new List<uint>();
+                    List<UInt32> ids = new List<uint>();
                     for (int index = 0; index < list.Items.Count; ++index)
                     {
                         // ItemCheck fires before the box updates its checked state, so the item
                         // being toggled is read from e.NewValue and all the others from
                         // GetItemChecked.
-                        bool Checked = (e.Index == index) ? e.NewValue == CheckState.Checked : list.GetItemChecked(index);
-                        if (Checked == true)
+                        bool check = (e.Index == index) ? e.NewValue == CheckState.Checked : list.GetItemChecked(index);
+                        if (check == true)
                         {
                             BaseIdObject ob = list.Items[index] as BaseIdObject;
                             if (ob != null)
                             {
-                                Value.Add(ob.GetId());
+                                ids.Add(ob.GetId());
                             }
                         }
                     }
-                    SetIdListArgs ca = new SetIdListArgs();
-                    ca.Member = format.Member;
-                    ca.NewValue = Value;
+                    SetIdListArgs sa = new SetIdListArgs();
+                    sa.Member = format.Member;
+                    sa.NewValue = ids;
                     if (SetIdListMember != null)
                     {
-                        SetIdListMember(this, ca);
+                        SetIdListMember(this, sa);
                         if (Updated != null) Updated();
-                        if (ca.Cancel == false)
+                        if (sa.Cancel == false)
                         {
                             // The trailing dot limits the refresh to dependent members such as
                             // "member.x", not the list itself.
-                            FillMembers(ca.Member + ".");
+                            FillMembers(sa.Member + ".");
                         }
                     }
                 }
@@ -1069,14 +1069,14 @@ public class DateFieldTable
                 // changes text when the host clears Cancel.
                 if (format.Member.Length > 0)
                 {
-                    SetValueArgs c = new SetValueArgs();
-                    c.Member = format.Member;
-                    c.NewValue = value;
+                    SetValueArgs sa = new SetValueArgs();
+                    sa.Member = format.Member;
+                    sa.NewValue = value;
                     if (SetValueMember != null)
                     {
-                        SetValueMember(this, c);
+                        SetValueMember(this, sa);
                         if (Updated != null) Updated();
-                        if (c.Cancel == false)
+                        if (sa.Cancel == false)
                         {
                             b.Text = value;
                         }
@@ -1102,13 +1102,13 @@ public class DateFieldTable
             {
                 if (format.Member != null)
                 {
-                    SetValueArgs ca = new SetValueArgs();
-                    ca.Member = format.Member;
+                    SetValueArgs sa = new SetValueArgs();
+                    sa.Member = format.Member;
                     // The value is always sent as UInt32 1 or 0, the form FillMembers reads back.
-                    ca.NewValue = (UInt32)(check.Checked ? 1 : 0);
+                    sa.NewValue = (UInt32)(check.Checked ? 1 : 0);
                     if (SetValueMember != null)
                     {
-                        SetValueMember(this, ca);
+                        SetValueMember(this, sa);
                         if (Updated != null) Updated();
                     }
                 }
@@ -1137,14 +1137,14 @@ public class DateFieldTable
                         val = Convert.ToUInt32(mem.Substring(mem.IndexOf(":") + 1));
                         mem = mem.Substring(0, mem.IndexOf(":"));
                     }
-                    SetValueArgs ca = new SetValueArgs();
-                    ca.Member = mem;
+                    SetValueArgs sa = new SetValueArgs();
+                    sa.Member = mem;
                     // The enclosing test already requires Checked, so the 0 branch is never taken.
-                    ca.NewValue = (UInt32)(radio.Checked ? val : 0);
+                    sa.NewValue = (UInt32)(radio.Checked ? val : 0);
                     if (SetValueMember != null)
                     {
 
-                        SetValueMember(this, ca);
+                        SetValueMember(this, sa);
                         if (Updated != null) Updated();
                     }
                 }
@@ -1162,21 +1162,21 @@ public class DateFieldTable
             {
                 if (format.Member != null)
                 {
-                    SetValueArgs ca = new SetValueArgs();
-                    ca.Member = format.Member;
+                    SetValueArgs sa = new SetValueArgs();
+                    sa.Member = format.Member;
                     // The selected index is turned back into the item's id, so the host gets an
                     // id, not a position.
-                    ca.NewValue = DataModel.DictItem.IdOf(combo.SelectedIndex,combo);
+                    sa.NewValue = DataModel.DictItem.IdOf(combo.SelectedIndex,combo);
                     if (SetValueMember != null)
                     {
-                        SetValueMember(this, ca);
+                        SetValueMember(this, sa);
                         if (Updated != null) Updated();
-                        if (ca.Cancel == false)
+                        if (sa.Cancel == false)
                         {
                             // The trailing dot refreshes only nested members, not the combo
                             // itself, so SelectedIndexChanged does not cascade back into this
                             // handler.
-                            FillMembers(ca.Member + ".");
+                            FillMembers(sa.Member + ".");
                         }
                     }
                 }
@@ -1204,12 +1204,12 @@ public class DateFieldTable
         {
             if (format.Member != null)
             {
-                SetValueArgs ca = new SetValueArgs();
-                ca.Member = format.Member;
-                ca.NewValue = value;
+                SetValueArgs sa = new SetValueArgs();
+                sa.Member = format.Member;
+                sa.NewValue = value;
                 if (SetValueMember != null)
                 {
-                    SetValueMember(this, ca);
+                    SetValueMember(this, sa);
                     if (Updated != null) Updated();
                 }
             }

@@ -794,7 +794,7 @@ public class DateFieldTable {
 			if (cell != null && cell.Member != null) {
 				SetIdListArgs		e2 = new SetIdListArgs();
 				e2.Member = cell.Member;
-				List<uint>			ease = new List<uint>();
+				List<uint>			ids = new List<uint>();
 				for (int i = 0; i < b.Items.Count; i++) {
 					// ItemCheck fires before the box changes its state, so the item being toggled
 					// is read from e.NewValue and the rest from their current state.
@@ -804,11 +804,11 @@ public class DateFieldTable {
 					if (check) {
 						IIdItem	x = b.Items[i] as IIdItem;
 						if (x != null) {
-							ease.Add(x.Id);
+							ids.Add(x.Id);
 						}
 					}
 				}
-				e2.NewValue = ease;
+				e2.NewValue = ids;
 				if (SetIdListMember != null) {
 					SetIdListMember(this, e2);
 					if (Updated != null) Updated();
